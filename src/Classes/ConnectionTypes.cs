@@ -1,0 +1,9 @@
+namespace FieldUpdater.Classes
+{
+    public enum ConnectionTypes
+    {
+        SharePointLookup,
+        Oracle,
+        DateDay
+    }
+}

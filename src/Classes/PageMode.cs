@@ -1,0 +1,8 @@
+namespace FieldUpdater.Classes
+{
+    public enum PageMode
+    {
+        New,
+        Edit
+    }
+}
