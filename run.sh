@@ -5,7 +5,6 @@
 set -eu
 cd "$(dirname "$0")"
 root=$PWD
-export MONO_IOMAP=all
 
 # serve PORT DIR: lays the site out in DIR (outside the tracked files) and serves it on PORT.
 serve() {
