@@ -10,10 +10,21 @@ using System.Xml.Linq;
 
 namespace Microsoft.SharePoint
 {
-    /// <summary>The site of the current request, with the list and item that its List and ID parameters name.</summary>
+    /// <summary>The site of the current request, loaded once a request, with the list and item that its List and ID parameters name.</summary>
     public class SPContext
     {
-        public static SPContext Current { get { return new SPContext(); } }
+        public static SPContext Current
+        {
+            get
+            {
+                HttpContext http = HttpContext.Current;
+                if (http == null)
+                    return new SPContext();
+                if (http.Items[typeof(SPContext)] == null)
+                    http.Items[typeof(SPContext)] = new SPContext();
+                return (SPContext)http.Items[typeof(SPContext)];
+            }
+        }
 
         public SPSite Site { get; private set; }
         public SPWeb Web { get; private set; }
