@@ -59,8 +59,9 @@ test)
     mono "${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe" \
         .build/tests/FieldUpdater.Tests.dll -noshadow | tee "$site/xunit.log" || status=1
     node --test tests/ | tee "$site/node.log" || status=1
-    passed=$(( $(grep -oP 'Total: \K\d+' "$site/xunit.log") - $(grep -oP 'Failed: \K\d+' "$site/xunit.log") + $(grep -oP '^# pass \K\d+' "$site/node.log") ))
-    failed=$(( $(grep -oP 'Failed: \K\d+' "$site/xunit.log") + $(grep -oP '^# fail \K\d+' "$site/node.log") ))
+    xunit_failed=$(grep -oP 'Failed: \K\d+' "$site/xunit.log")
+    passed=$(( $(grep -oP 'Total: \K\d+' "$site/xunit.log") - xunit_failed + $(grep -oP '^# pass \K\d+' "$site/node.log") ))
+    failed=$(( xunit_failed + $(grep -oP '^# fail \K\d+' "$site/node.log") ))
     echo "$passed passed, $failed failed"
     exit $status
     ;;
