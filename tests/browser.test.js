@@ -65,6 +65,9 @@ test('job 2: edits, updates, deletes and cancels', async () => {
 test('job 3: an Oracle association is one connection and one association per target, replaced and removed', async () => {
     await page.selectOption('#ddlConnectionType', 'Oracle');
     assert.deepStrictEqual([await page.isHidden('#trTargetField'), await page.isVisible('#trOracleConnectionSettings')], [true, true]);
+    await submit('cmdAdd', 'Oracle', { txtSource: 'Product', ...oracle, txtTargetColumns: 'Category=CATEGORY;Price' });
+    assert.deepStrictEqual(await grid(), ['Product|Category|CATEGORY|Oracle']);
+    assert.match(await (await page.request.get(`${site}/_layouts/GetListData.aspx?List=${orders}&PF=Product&ID=Lamp`)).text(), /"Category" Value="Lighting"/);
     await submit('cmdAdd', 'Oracle', { txtSource: 'Product', ...oracle, txtTargetColumns: 'Category=CATEGORY;Price=PRICE' });
     assert.deepStrictEqual(await grid(), ['Product|Category|CATEGORY|Oracle', 'Product|Price|PRICE|Oracle']);
     await submit('cmdAdd', 'Oracle', { txtTargetColumns: 'Price=PRICE' });

@@ -98,7 +98,7 @@ namespace FieldUpdater.SharePointRoot.Template.Layouts
                     {
                         using (System.Data.OracleClient.OracleConnection connect = new System.Data.OracleClient.OracleConnection(connection.ConnectionString))
                         {
-                            string columnNames = Global.Combine(connection.TargetColumns.Split(';').Select(strVals => strVals.Split('=')[1]), ',');
+                            string columnNames = Global.Combine(connection.TargetColumns.Split(';').Where(strVals => strVals.Contains("=")).Select(strVals => strVals.Split('=')[1]), ',');
                             string sqlString = string.Format("SELECT {0} FROM {1} WHERE {2}=:itemId", columnNames, connection.TableName, connection.SourceColumn);
 
                             OracleCommand command = new OracleCommand(sqlString, connect);

@@ -151,7 +151,7 @@ namespace FieldUpdater.SharePointRoot.Template.Layouts
                 {
                     definitions.OracleConnections.Add(txtSource.Text, new OracleConnection { ColumnName = txtSource.Text, ConnectionString = txtConnectionString.Text, TableName = txtTableName.Text, SourceColumn = txtSourceColumn.Text, TargetColumns = txtTargetColumns.Text });
 
-                    definitions.Associations.AddRange(txtTargetColumns.Text.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries).Select(str => 
+                    definitions.Associations.AddRange(txtTargetColumns.Text.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries).Where(str => str.Contains("=")).Select(str => 
                         new FieldAssociation 
                         {
                             ParentFieldName = parentFieldName, 
