@@ -140,11 +140,13 @@ namespace FieldUpdater.SharePointRoot.Template.Layouts
             if (connectionType == ConnectionTypes.Oracle)
             {
                 string parentFieldName = txtSource.Text;
+                string oldParentFieldName = update ? definitions.Associations[nIndex].ParentFieldName : parentFieldName;
                 if (definitions.OracleConnections.ContainsKey(txtSource.Text))
                     definitions.OracleConnections.Remove(txtSource.Text);
+                definitions.OracleConnections.Remove(oldParentFieldName);
 
                 for (int i = 0; i < definitions.Associations.Count; i++)
-                    if (definitions.Associations[i].ParentFieldName == parentFieldName)
+                    if (definitions.Associations[i].ParentFieldName == parentFieldName || (definitions.Associations[i].ParentFieldName == oldParentFieldName && definitions.Associations[i].ConnectionType == ConnectionTypes.Oracle))
                         definitions.Associations.RemoveAt(i--);
 
                 if (!String.IsNullOrEmpty(txtTargetColumns.Text))
@@ -166,6 +168,11 @@ namespace FieldUpdater.SharePointRoot.Template.Layouts
                 if (update)
                 {
                     FieldAssociation definition = definitions.Associations[nIndex];
+                    if (definition.ConnectionType == ConnectionTypes.Oracle)
+                    {
+                        definitions.OracleConnections.Remove(definition.ParentFieldName);
+                        definitions.Associations.RemoveAll(def => def != definition && def.ParentFieldName == definition.ParentFieldName && def.ConnectionType == ConnectionTypes.Oracle);
+                    }
                     definition.ParentFieldName = txtSource.Text;
                     definition.ChildFieldName = txtDestination.Text;
                     definition.ConnectingFieldName = txtConnection.Text;
