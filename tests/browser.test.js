@@ -1,4 +1,4 @@
-// The manage page (jobs 1, 2, 3) and FAScripts.js on the list form (job 7), in Debian's chromium driven by
+// The manage page and FAScripts.js on the list form, in Debian's chromium driven by
 // playwright-core, against the site that `bash run.sh test` serves.
 const { test, before, after, beforeEach } = require('node:test');
 const assert = require('node:assert');
@@ -36,14 +36,14 @@ async function submit(button, type, fields) {
     await page.click('#' + button);
 }
 
-test('job 1: adds a Lookup association and lists it', async () => {
+test('adds a Lookup association and lists it', async () => {
     assert.deepStrictEqual(await page.$$eval('#ddlConnectionType option', options => options.map(o => o.textContent)), ['Lookup', 'Oracle', 'Day in the week']);
     await submit('cmdAdd', 'SharePointLookup', { txtSource: 'Customer', txtDestination: 'City', txtConnection: 'City' });
     await page.goto(manage);
     assert.deepStrictEqual(await grid(), ['Customer|City|City|Lookup']);
 });
 
-test('job 2: edits, updates, deletes and cancels', async () => {
+test('edits, updates, deletes and cancels', async () => {
     await submit('cmdAdd', 'SharePointLookup', { txtSource: 'Customer', txtDestination: 'City', txtConnection: 'City' });
     await submit('cmdAdd', 'DateDay', { txtSource: 'Title', txtDestination: 'Country' });
     assert.ok(await page.isHidden('#cmdUpdate'));
@@ -62,7 +62,7 @@ test('job 2: edits, updates, deletes and cancels', async () => {
     assert.equal(await page.inputValue('#hidEditIndex'), '-1');
 });
 
-test('job 3: an Oracle association is one connection and one association per target, replaced and removed', async () => {
+test('an Oracle association is one connection and one association per target, replaced and removed', async () => {
     await page.selectOption('#ddlConnectionType', 'Oracle');
     assert.deepStrictEqual([await page.isHidden('#trTargetField'), await page.isVisible('#trOracleConnectionSettings')], [true, true]);
     await submit('cmdAdd', 'Oracle', { txtSource: 'Product', ...oracle, txtTargetColumns: 'Category=CATEGORY;Price' });
@@ -78,7 +78,7 @@ test('job 3: an Oracle association is one connection and one association per tar
     assert.deepStrictEqual(await grid(), []);
 });
 
-test('job 7: picking a parent value fills the child fields on the list form', async () => {
+test('picking a parent value fills the child fields on the list form', async () => {
     await submit('cmdAdd', 'SharePointLookup', { txtSource: 'Customer', txtDestination: 'City', txtConnection: 'City' });
     await submit('cmdAdd', 'SharePointLookup', { txtSource: 'Customer', txtDestination: 'Country', txtConnection: 'Country' });
     await submit('cmdAdd', 'Oracle', { txtSource: 'Product', ...oracle, txtTargetColumns: 'Category=CATEGORY;Price=PRICE' });
