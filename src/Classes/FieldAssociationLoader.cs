@@ -50,11 +50,11 @@ namespace FieldUpdater.Classes
             OracleConnection connection;
             if (definitions.OracleConnections.ContainsKey(Field.Title))
             {
-                connection = (OracleConnection)definitions.OracleConnections[Field.Title];
+                connection = definitions.OracleConnections[Field.Title];
                 using (System.Data.OracleClient.OracleConnection connect = new System.Data.OracleClient.OracleConnection(connection.ConnectionString))
                 {
                     // Create a command, distinct removes duplicates
-                    string sqlString = string.Format("SELECT DISTINCT {1} FROM {0} ORDER BY {1}", connection.TableName, connection.SourceColumn);
+                    string sqlString = string.Format(OracleConnection.ValuesSelect, connection.TableName, connection.SourceColumn);
                     OracleCommand command = new OracleCommand(sqlString, connect);
 
                     OracleDataAdapter adapter = new OracleDataAdapter(command);

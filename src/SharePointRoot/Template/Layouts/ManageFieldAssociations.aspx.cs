@@ -91,7 +91,7 @@ namespace FieldUpdater.SharePointRoot.Template.Layouts
                 // Setup oracle stuff
                 if (definitions.OracleConnections.ContainsKey(definition.ParentFieldName))
                 {
-                    OracleConnection connection = (OracleConnection)definitions.OracleConnections[definition.ParentFieldName];
+                    OracleConnection connection = definitions.OracleConnections[definition.ParentFieldName];
                     txtConnectionString.Text = connection.ConnectionString;
                     txtSourceColumn.Text = connection.SourceColumn;
                     txtTableName.Text = connection.TableName;
